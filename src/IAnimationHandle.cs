@@ -25,7 +25,7 @@ namespace CinematicUIAnimation
         /// <summary>The visual element being animated.</summary>
         public VisualElement Element { get; set; }
 
-        public AnimationHandle(IVisualElementScheduledItem item) { scheduledItem = item; }
+        public AnimationHandle(IVisualElementScheduledItem item = null) { scheduledItem = item; }
         public void SetScheduledItem(IVisualElementScheduledItem item) { scheduledItem = item; }
 
         /// <summary>Cancel the animation immediately.</summary>
