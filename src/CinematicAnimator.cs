@@ -128,6 +128,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16) // Roughly 60fps
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             // The handle keeps the scheduled item so Cancel can act on the running schedule.
@@ -198,6 +199,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every((long)(charDelay * 1000))
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -253,6 +255,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(50)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -295,6 +298,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -330,6 +334,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -368,6 +373,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             handle.SetScheduledItem(scheduledItem);
@@ -419,6 +425,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             handle.SetScheduledItem(scheduledItem);
@@ -462,6 +469,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             handle.SetScheduledItem(scheduledItem);
@@ -514,6 +522,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             handle.SetScheduledItem(scheduledItem);
@@ -575,6 +584,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
             return handle;
         }
@@ -609,6 +619,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16) // ~60fps
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
             return handle;
         }
@@ -700,6 +711,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(33)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
             return handle;
         }
@@ -855,6 +867,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(33) // ~30fps
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -1201,7 +1214,7 @@ namespace CinematicUIAnimation
         /// </summary>
         private static string GenerateBinaryString(int length)
         {
-            var chars = new char[length + (length / 4)];
+            var chars = new char[length + (length - 1) / 4];
             int idx = 0;
             for (int i = 0; i < length; i++)
             {
@@ -1254,9 +1267,9 @@ namespace CinematicUIAnimation
                 }
 
                 label.text = new string(currentChars);
+                config.OnUpdate?.Invoke();
 
-                // The text is set to targetPassword as soon as the last character locks. OnUpdate
-                // is never invoked by this effect.
+                // The text is set to targetPassword as soon as the last character locks.
                 if (nextLockIndex >= length)
                 {
                     label.text = targetPassword;
@@ -1265,6 +1278,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(50)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -1441,11 +1455,11 @@ namespace CinematicUIAnimation
                 // glitches about 50% of ticks at first and 25% at the end.
                 float currentIntensity = intensity * (1f - progress * 0.5f);
 
-                if (random.NextDouble() < currentIntensity)
+                // An empty text has no character to replace, so it always shows the original.
+                if (originalText.Length > 0 && random.NextDouble() < currentIntensity)
                 {
                     var chars = originalText.ToCharArray();
-                    // At least one character is replaced on each glitch tick. A label with empty
-                    // text has no character to replace.
+                    // At least one character is replaced on each glitch tick.
                     int charsToGlitch = Mathf.Max(1, (int)(chars.Length * currentIntensity * 0.3f));
                     var noiseChars = "█▓▒░╔╗╚╝║═▄▀■□●○";
                     for (int i = 0; i < charsToGlitch; i++)
@@ -1478,6 +1492,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(30)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -1562,6 +1577,7 @@ namespace CinematicUIAnimation
                 }
             })
             .Every(16)
+            .StartingIn((long)(config.Delay * 1000))
             .Until(() => handle.IsComplete || handle.IsCancelled);
 
             return handle;
@@ -2052,6 +2068,12 @@ namespace CinematicUIAnimation
                     {
                         packet.CurrentSegment++;
                         packet.SegmentProgress = 0f;
+                        // A packet that reaches an interior point of its path pauses there.
+                        if (packet.EnableDwell && packet.CurrentSegment < packet.Path.Count - 1)
+                        {
+                            packet.IsDwelling = true;
+                            packet.DwellTimer = packet.DwellTime;
+                        }
                     }
 
                     if (packet.CurrentSegment < packet.Path.Count - 1)
