@@ -48,6 +48,7 @@ namespace CinematicUIAnimation.Tests
             Assert.True(done);
             Assert.Equal(DisplayStyle.None, card.style.display.value);
             Assert.Equal(0f, card.resolvedStyle.opacity);
+            Assert.Equal(0.05f, card.style.scale.value.value.x, 4);
             PlayerLoop.Run(1f);
             Assert.Equal(1, root.childCount);
             Assert.Equal(0f, particle.style.left.value.value);

@@ -241,11 +241,11 @@ namespace CinematicUIAnimation.Tests
         public void TracePacketsRunBothWaysPausingAtInteriorNodes()
         {
             var path = new List<Vector2> { new Vector2(0f, 0f), new Vector2(100f, 0f), new Vector2(100f, 100f) };
-            var trace = CreateNetworkTrace(path, new NetworkTraceConfig { BurstInterval = 1f, PacketsPerBurst = 1, PacketSpeed = 1000f, NodeDwellTime = 0.1f });
+            var trace = CreateNetworkTrace(path, new NetworkTraceConfig { BurstInterval = 2f, PacketsPerBurst = 1, PacketSpeed = 1000f, NodeDwellTime = 0.1f });
             // Two segments and three nodes.
             Assert.Equal(5, trace.childCount);
             var middle = trace[3];
-            PlayerLoop.Run(1.024f);
+            PlayerLoop.Run(2.032f);
             Assert.Equal(7, trace.childCount);
             var forward = trace[5];
             var backward = trace[6];
@@ -256,6 +256,7 @@ namespace CinematicUIAnimation.Tests
             Assert.True(stall.frames >= 2);
             Assert.Equal(new Vector2(97f, -3f), stall.at);
             Assert.True(pulsed);
+            PlayerLoop.Run(0.5f);
             Assert.Null(forward.parent);
             Assert.Null(backward.parent);
         }
