@@ -868,7 +868,9 @@ namespace CinematicUIAnimation
             })
             .Every(33) // ~30fps
             .StartingIn((long)(config.Delay * 1000))
-            .Until(() => handle.IsComplete || handle.IsCancelled);
+            // Only completion stops the item: after a cancel one more tick runs, so the end branch
+            // removes the overlay.
+            .Until(() => handle.IsComplete);
 
             return handle;
         }

@@ -71,6 +71,11 @@ namespace CinematicUIAnimation.Tests
             PlayerLoop.Run(1.5f);
             Assert.Equal(1, root.childCount);
             Assert.Equal(1f, panel.resolvedStyle.opacity);
+            panel.MatrixReveal(0.3f);
+            PlayerLoop.Run(0.1f);
+            panel.FadeTo(1f);
+            PlayerLoop.Run(0.1f);
+            Assert.Equal(1, root.childCount);
 
             var hiddenFirst = false;
             panel.Hide(() => hiddenFirst = panel.style.display.value == DisplayStyle.None);
