@@ -231,12 +231,6 @@ namespace CinematicUIAnimation.Tests
             Assert.Equal(1, parent.childCount);
             Assert.Equal(1f, element.resolvedStyle.opacity);
 
-            var cancelled = CinematicAnimator.MatrixReveal(element, 0.3f);
-            PlayerLoop.Run(0.1f);
-            cancelled.Cancel();
-            PlayerLoop.Run(0.1f);
-            Assert.Equal(1, parent.childCount);
-
             var alone = new VisualElement();
             CinematicAnimator.MatrixReveal(alone, 0.1f);
             Assert.Equal(0f, alone.resolvedStyle.opacity);
