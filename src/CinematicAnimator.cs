@@ -34,6 +34,9 @@ namespace CinematicUIAnimation
         {
             if (element == null || handle == null) return;
             handle.Element = element;
+            // Finished handles are dropped on each new one too, not only on a stop, so repeated
+            // effects do not keep growing the dictionary.
+            PruneDeadAnimations();
 
             // One list per element, because several effects (for example a Scale and a Fade) can
             // run on the same element at once.
@@ -98,18 +101,23 @@ namespace CinematicUIAnimation
             if (duration < 0) duration = config.Duration;
 
             // The start value is sampled once here. Changes to opacity made after the call are
-            // overwritten from the first tick on.
-            float startOpacity = element.resolvedStyle.opacity;
+            // overwritten from the first tick on. An inline opacity is read first, because the
+            // resolved style only catches up with it on the next style pass (FadeIn sets 0 just
+            // before this call).
+            float startOpacity = element.style.opacity.keyword == StyleKeyword.Undefined ? element.style.opacity.value : element.resolvedStyle.opacity;
             float elapsed = 0f;
+            long lastTick = -1;
             var handle = new AnimationHandle();
 
             Register(element, handle);
 
-            var scheduledItem = element.schedule.Execute(() =>
+            var scheduledItem = element.schedule.Execute(timer =>
             {
-                // Progress follows real frame time (Time.deltaTime), not the 16 ms tick count, so
-                // the effect lasts about `duration` seconds even when ticks are late.
-                elapsed += Time.deltaTime;
+                // Progress follows the real time between ticks, not the tick count or the frame
+                // length, so the effect lasts about `duration` seconds when ticks are late, come
+                // every few frames, or the game's time scale is 0.
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 // With a duration of 0, any positive elapsed divides to +Infinity, and Clamp01
                 // turns that into 1, so the tween finishes on its first tick.
                 float t = Mathf.Clamp01(elapsed / duration);
@@ -268,11 +276,13 @@ namespace CinematicUIAnimation
         {
             if (config == null) config = AnimationConfig.Default;
             float elapsed = 0f;
+            long lastTick = -1;
             var handle = new AnimationHandle();
 
-            label.schedule.Execute(() =>
+            label.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 float t = Mathf.Clamp01(elapsed / duration);
                 float easedT = Easing.Evaluate(config.Easing, t);
                 float currentValue = Mathf.Lerp(startValue, endValue, easedT);
@@ -315,11 +325,13 @@ namespace CinematicUIAnimation
         {
             if (config == null) config = AnimationConfig.Default;
             float elapsed = 0f;
+            long lastTick = -1;
             var handle = new AnimationHandle();
 
-            fillElement.schedule.Execute(() =>
+            fillElement.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 float t = Mathf.Clamp01(elapsed / duration);
                 float easedT = Easing.Evaluate(config.Easing, t);
                 float currentPercent = Mathf.Lerp(startPercent, endPercent, easedT);
@@ -347,16 +359,19 @@ namespace CinematicUIAnimation
         {
             if (config == null) config = AnimationConfig.Default;
             // Reads the inline scale and takes only x, so the start is uniform even if y differs.
-            // A scale set only through a stylesheet is not read here.
-            float startScale = element.style.scale.value.value.x; // Assuming uniform scale
+            // A scale set only through a stylesheet is not read here; without an inline scale the
+            // element is at its natural size, 1.
+            float startScale = element.style.scale.keyword == StyleKeyword.Undefined ? element.style.scale.value.value.x : 1f; // Assuming uniform scale
             float elapsed = 0f;
+            long lastTick = -1;
             var handle = new AnimationHandle();
 
             Register(element, handle);
 
-            var scheduledItem = element.schedule.Execute(() =>
+            var scheduledItem = element.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 float t = Mathf.Clamp01(elapsed / duration);
                 float easedT = Easing.Evaluate(config.Easing, t);
                 float currentScale = Mathf.Lerp(startScale, targetScale, easedT);
@@ -388,13 +403,15 @@ namespace CinematicUIAnimation
             if (config == null) config = AnimationConfig.Default;
             float startAngle = element.style.rotate.value.angle.value; // Degrees
             float elapsed = 0f;
+            long lastTick = -1;
             var handle = new AnimationHandle();
 
             Register(element, handle);
 
-            var scheduledItem = element.schedule.Execute(() =>
+            var scheduledItem = element.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 float t;
 
                 if (iterations < 0) // Infinite
@@ -443,13 +460,15 @@ namespace CinematicUIAnimation
         {
             if (config == null) config = AnimationConfig.Default;
             float elapsed = 0f;
+            long lastTick = -1;
             var handle = new AnimationHandle();
 
             Register(element, handle);
 
-            var scheduledItem = element.schedule.Execute(() =>
+            var scheduledItem = element.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
 
                 // Example: duration 0.5 shows the element for 0.25 s, then hides it for 0.25 s.
                 float t = (elapsed / duration) % 1f;
@@ -483,14 +502,16 @@ namespace CinematicUIAnimation
         {
             if (config == null) config = AnimationConfig.Default;
             float elapsed = 0f;
+            long lastTick = -1;
             float halfDuration = duration / 2.0f;
             var handle = new AnimationHandle();
 
             Register(element, handle);
 
-            var scheduledItem = element.schedule.Execute(() =>
+            var scheduledItem = element.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
 
                 float currentScale;
                 // The halves use separate curves (OutQuad up, InQuad down), so the motion
@@ -559,11 +580,13 @@ namespace CinematicUIAnimation
         {
             if (config == null) config = AnimationConfig.Default;
             float elapsed = 0f;
+            long lastTick = -1;
             Vector3 originalPos = element.transform.position;
             var handle = new AnimationHandle();
-            element.schedule.Execute(() =>
+            element.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 float progress = elapsed / duration;
                 // progress is not clamped. The final tick restores originalPos, so any overshoot
                 // never remains on screen.
@@ -600,9 +623,11 @@ namespace CinematicUIAnimation
             Color endColor = element.resolvedStyle.backgroundColor;
 
             float elapsed = 0f;
-            element.schedule.Execute(() =>
+            long lastTick = -1;
+            element.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 float t = Mathf.Clamp01(elapsed / duration);
                 float easedT = Easing.Evaluate(config.Easing, t);
 
@@ -1556,11 +1581,13 @@ namespace CinematicUIAnimation
             container.Add(scanLine);
 
             float elapsed = 0f;
+            long lastTick = -1;
             var handle = new AnimationHandle();
 
-            container.schedule.Execute(() =>
+            container.schedule.Execute(timer =>
             {
-                elapsed += Time.deltaTime;
+                elapsed += lastTick < 0 ? Time.deltaTime : (timer.now - lastTick) / 1000f;
+                lastTick = timer.now;
                 float t = Mathf.Clamp01(elapsed / duration);
 
                 float parentHeight = container.resolvedStyle.height;
@@ -2302,7 +2329,7 @@ namespace CinematicUIAnimation
 
                                 if (config.ShowNodePulse)
                                 {
-                                    PulseNode(nodes[n], packet.Color);
+                                    PulseNode(nodes[n], packet.Color, config.NodeColor);
                                 }
                                 // At most one node per tick, so a packet that skipped past several
                                 // nodes pauses at the first and reaches the rest on later ticks.
@@ -2318,7 +2345,7 @@ namespace CinematicUIAnimation
                         if (config.ShowNodePulse)
                         {
                             int endNodeIndex = packet.IsForward ? nodes.Count - 1 : 0;
-                            PulseNode(nodes[endNodeIndex], packet.Color);
+                            PulseNode(nodes[endNodeIndex], packet.Color, config.NodeColor);
                         }
                         container.Remove(packet.Element);
                         activePackets.RemoveAt(i);
@@ -2359,12 +2386,12 @@ namespace CinematicUIAnimation
         }
 
         /// <summary>
-        /// Flashes the node in pulseColor at 1.5× scale, then after 150 ms restores the colour
-        /// resolved at call time and the scale.
+        /// Flashes the node in pulseColor at 1.5× scale, then after 150 ms restores originalColor
+        /// and the scale. The node's colour is passed in, not read, because a pulse still running
+        /// would give its own colour.
         /// </summary>
-        private static void PulseNode(VisualElement node, Color pulseColor)
+        private static void PulseNode(VisualElement node, Color pulseColor, Color originalColor)
         {
-            var originalColor = node.resolvedStyle.backgroundColor;
             node.style.backgroundColor = pulseColor;
             node.style.scale = new StyleScale(new UnityEngine.UIElements.Scale(new Vector2(1.5f, 1.5f)));
 

@@ -183,9 +183,18 @@ namespace UnityEngine.UIElements
         public VisualElement rootVisualElement { get; } = new Panel().visualTree;
     }
 
+    /// <summary>What a scheduled item is told when it runs.</summary>
+    public struct TimerState
+    {
+        /// <summary>The scheduler's clock in milliseconds at this run.</summary>
+        public long now { get; internal set; }
+    }
+
     public interface IVisualElementScheduler
     {
         IVisualElementScheduledItem Execute(Action timerUpdateEvent);
+
+        IVisualElementScheduledItem Execute(Action<TimerState> timerUpdateEvent);
     }
 
     public interface IVisualElementScheduledItem
@@ -219,7 +228,9 @@ namespace UnityEngine.UIElements
         /// <summary>The virtual clock in whole milliseconds.</summary>
         internal long Now { get; private set; }
 
-        public IVisualElementScheduledItem Execute(Action timerUpdateEvent)
+        public IVisualElementScheduledItem Execute(Action timerUpdateEvent) => Execute(_ => timerUpdateEvent());
+
+        public IVisualElementScheduledItem Execute(Action<TimerState> timerUpdateEvent)
         {
             var item = new Item(this, timerUpdateEvent);
             items.Add(item);
@@ -241,7 +252,7 @@ namespace UnityEngine.UIElements
         private class Item : IVisualElementScheduledItem
         {
             private readonly Scheduler scheduler;
-            private readonly Action action;
+            private readonly Action<TimerState> action;
             // Negative means the item runs once.
             private long interval = -1;
             private Func<bool> until;
@@ -249,7 +260,7 @@ namespace UnityEngine.UIElements
             internal long Due;
             internal bool Dropped;
 
-            internal Item(Scheduler scheduler, Action action)
+            internal Item(Scheduler scheduler, Action<TimerState> action)
             {
                 this.scheduler = scheduler;
                 this.action = action;
@@ -272,7 +283,7 @@ namespace UnityEngine.UIElements
                 // The next run is settled before the action, so the action may pause its own item.
                 if (interval < 0) Dropped = true;
                 else Due = scheduler.Now + interval;
-                action();
+                action(new TimerState { now = scheduler.Now });
             }
         }
     }

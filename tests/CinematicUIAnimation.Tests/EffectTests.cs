@@ -28,6 +28,12 @@ namespace CinematicUIAnimation.Tests
             PlayerLoop.Run(0.3f);
             Assert.Equal(0f, element.resolvedStyle.opacity);
             Assert.Equal(DisplayStyle.None, displayAtCallback);
+
+            // At 120 frames a second the 16 ms ticks come every other frame; the fade still takes
+            // its own length.
+            CinematicAnimator.Fade(element, 1f, 0.2f);
+            PlayerLoop.Run(0.25f, 8);
+            Assert.Equal(1f, element.resolvedStyle.opacity);
         }
 
         [Fact]
@@ -105,6 +111,12 @@ namespace CinematicUIAnimation.Tests
             Assert.Equal(halfway.x, halfway.y);
             PlayerLoop.Run(0.2f);
             Assert.Equal(2f, element.style.scale.value.value.x);
+
+            // Without an inline scale the element starts at its natural size and shrinks.
+            var plain = new VisualElement();
+            CinematicAnimator.Scale(plain, 0.5f, 0.2f);
+            PlayerLoop.Run(0.1f);
+            Assert.InRange(plain.style.scale.value.value.x, 0.51f, 0.99f);
         }
 
         [Fact]

@@ -259,6 +259,8 @@ namespace CinematicUIAnimation.Tests
             PlayerLoop.Run(0.5f);
             Assert.Null(forward.parent);
             Assert.Null(backward.parent);
+            // Both packets pulse the middle node within 150 ms; each pulse ends on the node colour.
+            Assert.All(new[] { trace[2], middle, trace[4] }, node => Assert.Equal(new NetworkTraceConfig().NodeColor, node.style.backgroundColor.value));
         }
 
         [Fact]
