@@ -1650,16 +1650,16 @@ namespace CinematicUIAnimation
             var gatewayNode = nodes.FirstOrDefault(n => n.Type == NetworkNodeType.Gateway);
             if (gatewayNode != null && positions.ContainsKey(gatewayNode.Id))
             {
-                // Despite its name, this is the rightmost x of any node, so the spine runs from
-                // the gateway to the last client column.
-                float gatewayX = positions.Max(kvp => kvp.Value.x);
+                // The rightmost x of any node, so the spine runs from the gateway to the last
+                // client column.
+                float spineEndX = positions.Max(kvp => kvp.Value.x);
                 // Connect Gateway to the right edge (horizontal tail going right)
-                var spineStart = CreateLineSegment(
+                var spine = CreateLineSegment(
                     positions[gatewayNode.Id],
-                    new Vector2(gatewayX, centerY),
+                    new Vector2(spineEndX, centerY),
                     config.LineColor,
                     config.LineThickness);
-                container.Add(spineStart);
+                container.Add(spine);
             }
 
             // Draw client connections from Gateway to each client
@@ -1798,15 +1798,15 @@ namespace CinematicUIAnimation
             NetworkMapConfig config,
             float backboneY)
         {
-            float centerX = 50f; // Start from left edge
+            float columnX = 50f; // Start from left edge
 
             // Place Gateway at the left (tail start)
             var gateway = nodes.FirstOrDefault(n => n.Type == NetworkNodeType.Gateway);
             if (gateway != null)
             {
-                positions[gateway.Id] = new Vector2(centerX, backboneY);
+                positions[gateway.Id] = new Vector2(columnX, backboneY);
                 // The first client column starts one spacing to the right of the gateway.
-                centerX += config.HorizontalSpacing; // Gateway is NOT part of the loop
+                columnX += config.HorizontalSpacing; // Gateway is NOT part of the loop
             }
 
             // Place clients along the horizontal tail
@@ -1815,7 +1815,7 @@ namespace CinematicUIAnimation
             for (int i = 0; i < clients.Count; i++)
             {
                 int pairIdx = i / 2;
-                float x = centerX + pairIdx * config.HorizontalSpacing;
+                float x = columnX + pairIdx * config.HorizontalSpacing;
 
                 // Alternate between top and bottom
                 float y;
