@@ -619,7 +619,6 @@ namespace CinematicUIAnimation
         {
             if (config == null) config = AnimationConfig.Default;
             var handle = new AnimationHandle();
-            Color startColor = flashColor;
             Color endColor = element.resolvedStyle.backgroundColor;
 
             float elapsed = 0f;
@@ -631,7 +630,7 @@ namespace CinematicUIAnimation
                 float t = Mathf.Clamp01(elapsed / duration);
                 float easedT = Easing.Evaluate(config.Easing, t);
 
-                element.style.backgroundColor = Color.Lerp(startColor, endColor, easedT);
+                element.style.backgroundColor = Color.Lerp(flashColor, endColor, easedT);
                 config.OnUpdate?.Invoke();
 
                 if (t >= 1f)

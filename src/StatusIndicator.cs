@@ -174,8 +174,7 @@ namespace CinematicUIAnimation
                 // Opacity swings between 0 and 1 around 0.5; time grows by 0.1 per tick, so one
                 // full cycle takes about 2π/0.4 ≈ 15.7 ticks, roughly 0.8 s at one tick every 50
                 // ms.
-                var opacity = 0.5f + Mathf.Sin(time * 4f) * 0.5f;
-                dot.style.opacity = opacity;
+                dot.style.opacity = 0.5f + Mathf.Sin(time * 4f) * 0.5f;
             }).Every(50);
         }
 
