@@ -2080,7 +2080,7 @@ namespace CinematicUIAnimation
                     // Check if packet reached end
                     if (packet.CurrentSegment >= packet.Path.Count - 1)
                     {
-                            container.Remove(packet.Element);
+                        container.Remove(packet.Element);
                         activePackets.RemoveAt(i);
                         continue;
                     }
@@ -2308,9 +2308,9 @@ namespace CinematicUIAnimation
                     // Check node crossings for dwell
                     if (config.EnableNodeDwell)
                     {
-                                        // Only interior nodes (1 to Count - 2) cause a pause. The
-                                        // two ends are handled by the arrival check below.
-                                        for (int n = 1; n < nodeDistances.Count - 1; n++)
+                        // Only interior nodes (1 to Count - 2) cause a pause. The
+                        // two ends are handled by the arrival check below.
+                        for (int n = 1; n < nodeDistances.Count - 1; n++)
                         {
                             bool crossedForward = packet.IsForward && packet.LastNodeIndex < n && packet.Progress >= nodeDistances[n];
                             bool crossedBack = !packet.IsForward && packet.LastNodeIndex > n && packet.Progress <= nodeDistances[n];
